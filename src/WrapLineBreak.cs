@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Empty component; attaching it changes nothing about the object by itself.
+/// </summary>
+public class WrapLineBreak : MonoBehaviour{}
