@@ -77,14 +77,14 @@ namespace OblaNia.BlindDrive {
         /// act on. With no explicit mixer group, the transition clip uses the base channel's group,
         /// or none if there is no base channel.
         /// </summary>
-        public float ChannelTransition( AudioTransition trans, AudioSource baseChannel = null, bool stopLastTrans = false, AudioMixerGroup baseMixerGroup = null, AudioClip newBaseClip = null ) {
+        public float ChannelTransition( AudioTransition trans, AudioSource baseChannel = null, bool stopLastTrans = false, AudioMixerGroup baseMixerGroup = null, AudioClip forceClip = null ) {
             
             EnsureStereo(false);
 
             float duration = 0f;
             switch( trans.TransitionType ) {
                 case AudioTransitionType.Clip:
-                    duration = ClipTransition( trans.ClipTransition, baseChannel, stopLastTrans, baseMixerGroup != null || baseChannel == null ? baseMixerGroup : baseChannel.outputAudioMixerGroup, newBaseClip );
+                    duration = ClipTransition( trans.ClipTransition, baseChannel, stopLastTrans, baseMixerGroup != null || baseChannel == null ? baseMixerGroup : baseChannel.outputAudioMixerGroup, forceClip );
                     break;
                 case AudioTransitionType.Curve:
                     duration = CurveTransition( trans.CurveTransitions, baseChannel, stopLastTrans );

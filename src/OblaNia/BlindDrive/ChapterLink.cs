@@ -81,4 +81,13 @@ namespace OblaNia.BlindDrive
         /// </summary>
         public Button Button { get => _button; }
     }
+
+    public enum StoryContinueType
+    {
+        NewGame,
+        Resume,
+        Savepoint,
+        Checkpoint,
+        LevelSelect
+    }
 }

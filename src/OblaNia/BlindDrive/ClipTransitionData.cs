@@ -3,6 +3,7 @@ using UnityEngine;
 namespace OblaNia.BlindDrive {
     [System.Serializable]
     public enum AudioTransitionType {
+        None,
         Clip,
         Curve
     }
@@ -32,5 +33,12 @@ namespace OblaNia.BlindDrive {
         /// </summary>
         public float TransitionVolume = 1f;
         public float OutBaseVolume = 1f;
+    }
+
+    [System.Serializable]
+    public enum FadeType {
+        None,
+        FadeBase,
+        FadeTransition
     }
 }

@@ -523,4 +523,16 @@ namespace OblaNia.BlindDrive {
             GameState = GameState.Driving;
         }
     }
+
+    /// <summary>
+    /// Driving is the first value, so a new game starts driving.
+    /// </summary>
+    public enum GameState {
+        Driving,
+        Hit,
+        Crashing,
+        Crashed,
+        Cutscene,
+        Pause
+    }
 }

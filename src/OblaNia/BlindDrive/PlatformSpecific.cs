@@ -19,4 +19,9 @@ namespace OblaNia.BlindDrive {
             }
         }
     }
+
+    [System.Flags]
+    public enum Platform {
+        Mobile = 1
+    }
 }

@@ -582,4 +582,20 @@ namespace OblaNia.BlindDrive
     public float Out;
     public float Max = 1f;
   }
+
+  [System.Serializable]
+  public enum SpeedTransitionType
+  {
+    None,
+    Absolute,
+    Relative
+  }
+
+  [System.Serializable]
+  public enum Side
+  {
+    Center,
+    Left,
+    Right
+  }
 }

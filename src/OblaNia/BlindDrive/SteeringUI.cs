@@ -38,10 +38,10 @@ namespace OblaNia.BlindDrive {
             var jitterMag = JitterGain;
             var side = Player.current.SteerSide;
             var time = Player.current.SteerTime;
-            var delay = side == Side.None ? SteerCenterDelay : SteerSideDelay;
-            var duration = side == Side.None ? SteerCenterTime : SteerSideTime;
+            var delay = side == Side.Center ? SteerCenterDelay : SteerSideDelay;
+            var duration = side == Side.Center ? SteerCenterTime : SteerSideTime;
             var sideMax = (side == Side.Left ? -1 : side == Side.Right ? 1 : 0) * SteerOffsetMax;
-            var curve = side == Side.None ? SteerCenterCurve : SteerSideCurve;
+            var curve = side == Side.Center ? SteerCenterCurve : SteerSideCurve;
 
             // SteerTime equals Time.time only on the frame steering changed, so the displayed x,
             // jitter included, becomes the start of the return to center.
@@ -55,7 +55,7 @@ namespace OblaNia.BlindDrive {
             float t = curve.Evaluate(Mathf.Clamp(Time.time - time - delay, 0, duration) / duration);
             // Centering eases from wherever the panel was, but steering sideways always starts
             // from 0.
-            float offset = side == Side.None ?
+            float offset = side == Side.Center ?
                 Lerp(_startOffset, 0, t) :
                 Lerp(0, sideMax, t);
             // Offset as a fraction of full steer, 0 to 1.
