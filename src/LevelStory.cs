@@ -8,7 +8,7 @@ using System.Linq;
 //   Player sound sets: default, idle
 //   dialog clips (Resources): sounds/dialog/welcome, sounds/dialog/town, sounds/dialog/rain, sounds/dialog/ending
 // Passages: start (tutorial, checkpoint) -> dirt road -> town (checkpoint) -> coast (savepoint) -> tunnel (checkpoint)
-//   -> ending (no link: the run ends).
+//   -> ending (no link: the run ends). A run can start at start, town, coast or tunnel (chapters for ChapterLink).
 
 /// <summary>
 /// A Cradle story instance.

@@ -575,7 +575,8 @@ namespace OblaNia.BlindDrive
         private void Chapters_Enter()
         {
             // Chapter links are gathered once and reused; their order in the hierarchy sets the
-            // chapter numbers, starting at 1.
+            // chapter numbers, starting at 1. The screen is shown first: only active objects are found.
+            Chapters_Rect.gameObject.SetActive(true);
             if (chapters_links == null)
             { chapters_links = Chapters_Rect.transform.Find("chapters").GetComponentsInChildren<ChapterLink>(); }
             for (int i=0; i<chapters_links.Length; i++)
@@ -594,7 +595,6 @@ namespace OblaNia.BlindDrive
             // stack handlers.
             if (chapters_cheatSetup)
             { Chapters_CheatButton.onClick.AddListener(Chapters_CheatClick); chapters_cheatSetup = false; }
-            Chapters_Rect.gameObject.SetActive(true);
             for (int i = 0; i < chapters_links.Length; i++)
             {
                 ChapterLink link = chapters_links[i];

@@ -71,6 +71,8 @@ namespace OblaNia.BlindDrive
             Story = GetComponent<Story>();
             StoryEvents = new Queue<StoryEvent>();
             Story.OnPassageEnter += Story_OnPassageEnter;
+            // Subscribed before Game's Start makes the first car.
+            Game.current.OnCarGenerated += Game_OnCarGenerated;
         }
 
         void OnDestroy()
@@ -108,7 +110,6 @@ namespace OblaNia.BlindDrive
             if (type != StoryContinueType.Checkpoint) Store(CheckpointKey, start);
             LevelName = start;
 
-            Game.current.OnCarGenerated += Game_OnCarGenerated;
             _running = true;
             // Begin also runs the story's startup passages before its start passage.
             Story.StartPassage = start;
@@ -284,7 +285,7 @@ namespace OblaNia.BlindDrive
         {
             Game game = Game.current;
             if (game.GameState == GameState.Cutscene) game.CutsceneExit();
-            game.GameOverCrash = false;
+            
             game.GameOverTextTemplate = game.TextTemplateEnding;
             game.RegisterHit(null, Side.Center, game.MaxHits);
         }

@@ -5,7 +5,7 @@
 //   GameObject created while it runs belongs to that scene. No component gets Awake before the builder has returned;
 //   then all Awakes run in creation order (active objects only; inactive ones get Awake when first activated), and the
 //   Starts run at the beginning of the next Step. LoadScene is carried out at the end of the frame it was asked in
-//   (or of the next Step when asked between frames); LoadSceneAsync/UnloadSceneAsync at the end of the following
+//   (or of the next Step when asked between frames); LoadSceneAsync/UnloadSceneAsync at the end of the same
 //   frame, when their AsyncOperation becomes done. Unloading a scene destroys its objects (OnDestroy). Objects made
 //   outside a builder belong to the active scene (the last one loaded with LoadScene), or to none before that.
 //   Reparenting moves an object into its new parent's scene.
@@ -125,8 +125,8 @@ namespace UnityEngine
                 pendingLoad = null;
                 LoadNow(name, additive: false);
             }
-            var due = asyncRequests.FindAll(r => r.frame < Time.frameCount);
-            asyncRequests.RemoveAll(r => r.frame < Time.frameCount);
+            var due = asyncRequests.FindAll(r => r.frame <= Time.frameCount);
+            asyncRequests.RemoveAll(r => r.frame <= Time.frameCount);
             foreach (var r in due) r.perform();
             ProcessDestroys();
         }
