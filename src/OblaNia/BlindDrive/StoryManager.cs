@@ -285,7 +285,7 @@ namespace OblaNia.BlindDrive
         {
             Game game = Game.current;
             if (game.GameState == GameState.Cutscene) game.CutsceneExit();
-            
+            game.GameOverCrash = false;
             game.GameOverTextTemplate = game.TextTemplateEnding;
             game.RegisterHit(null, Side.Center, game.MaxHits);
         }
