@@ -126,9 +126,6 @@ public class LevelStory : Cradle.StoryFormats.Harlowe.HarloweStory
         // (ZoneExit:)
         macros2.ZoneExit();
         
-        // (ZoneEnter: "town")
-        macros2.ZoneEnter("town");
-        
         // story: `[[town]]`
         yield return link("town", "town");
     }
@@ -141,16 +138,16 @@ public class LevelStory : Cradle.StoryFormats.Harlowe.HarloweStory
     }
     
     /// <summary>
-    /// A run can start here (retry, resume, chapter select), so the passage switches the sound set and
-    /// continues the zone it is in; played through, ZoneContinue leaves the zone already entered alone.
+    /// A run can start here (retry, resume, chapter select), so the passage switches the sound set
+    /// before it enters its own zone.
     /// </summary>
     private System.Collections.Generic.IEnumerable<Cradle.StoryOutput> passage3_Main()
     {
         // (SoundSet: "default")
         macros2.SoundSet("default");
         
-        // (ZoneContinue: "town")
-        macros2.ZoneContinue("town");
+        // (ZoneEnter: "town")
+        macros2.ZoneEnter("town");
         
         // (Dialog: "town", 2)
         macros2.Dialog("town", 2);
@@ -170,9 +167,6 @@ public class LevelStory : Cradle.StoryFormats.Harlowe.HarloweStory
         // (ZoneExit:)
         macros2.ZoneExit();
         
-        // (ZoneEnter: "sea")
-        macros2.ZoneEnter("sea");
-        
         // story: `[[coast]]`
         yield return link("coast", "coast");
     }
@@ -185,16 +179,16 @@ public class LevelStory : Cradle.StoryFormats.Harlowe.HarloweStory
     }
     
     /// <summary>
-    /// A run can start here (retry, resume, chapter select), so the passage switches the sound set and
-    /// continues the zone it is in; played through, ZoneContinue leaves the zone already entered alone.
+    /// A run can start here (retry, resume, chapter select), so the passage switches the sound set
+    /// before it enters its own zone.
     /// </summary>
     private System.Collections.Generic.IEnumerable<Cradle.StoryOutput> passage4_Main()
     {
         // (SoundSet: "default")
         macros2.SoundSet("default");
         
-        // (ZoneContinue: "sea")
-        macros2.ZoneContinue("sea");
+        // (ZoneEnter: "sea")
+        macros2.ZoneEnter("sea");
         
         // (Wait: 5)
         macros2.Wait(5);
@@ -226,7 +220,7 @@ public class LevelStory : Cradle.StoryFormats.Harlowe.HarloweStory
     }
     
     /// <summary>
-    /// A run can start here too; the zone before it has already been exited, so it enters its own.
+    /// A run can start here too.
     /// </summary>
     private System.Collections.Generic.IEnumerable<Cradle.StoryOutput> passage5_Main()
     {

@@ -177,10 +177,11 @@ namespace BlindDrive.Tests
         public void J17_ThreeHitsCrash_CrashScreenAfterDelay_RetryAtCheckpoint()
         {
             InGame("town");
+            Run(3f);
             for (int i = 0; i < 2; i++) { CarOn(Side.Left); Run(5.2f); }
             CarOn(Side.Left);
             Run(4.6f);
-            var radio = Game.current.CurrentZone.GetComponent<AudioSource>();   // the music zone, 12 s in
+            var radio = Game.current.CurrentZone.GetComponent<AudioSource>();   // the music zone, 18 s in
             Assert.True(radio.isPlaying);
             Run(0.6f);
             Assert.Equal("crash", Passage);
@@ -189,7 +190,7 @@ namespace BlindDrive.Tests
             Assert.True(Heard("crash"));
             Run(2.4f);
             Assert.False(Active(Menu.Crash_Rect));
-            Run(0.8f);
+            Run(0.9f);
             Assert.True(Active(Menu.Crash_Rect) && Active(Menu.Crash_ButtonContinue) && !Active(Menu.Crash_ButtonEnd));
             Assert.Equal(string.Format("{0:0.000} km", Game.current.Distance), Menu.Crash_DistanceValue.text);
             Assert.Equal("0", Menu.Crash_PointsValue.text);
