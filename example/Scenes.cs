@@ -129,7 +129,7 @@ namespace OblaNia.BlindDrive.Example
             player.DefaultSteerThresholdIn = 0.5f;
             player.DefaultSteerThresholdOut = 0.3f;
             player.SteerThresholds = new[] {
-                new SteerThreshold { ControllerType = ControllerType.Tilt, In = 0.25f, Out = 0.15f, Max = 0.5f },
+                new SteerThreshold { ControllerType = ControllerType.Tilt, In = 0.25f, Out = 0.15f, Max = 1f },
             };
             player.SteeringWheelMixerGroup = _wheelGroup;
             player.TiresMixerGroup = _tiresGroup;

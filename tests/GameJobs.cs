@@ -59,7 +59,7 @@ namespace BlindDrive.Tests
             EngineHost.Acceleration = new Vector3(0.6f, 0, 0);
             Run(0.1f);
             Assert.Equal(Side.Right, Player.current.SteerSide);
-            EngineHost.Acceleration = new Vector3(0.4f, 0, 0);   // below In/Max, above Out/Max: still held
+            EngineHost.Acceleration = new Vector3(0.2f, 0, 0);   // below In, above Out: still held
             Run(0.1f);
             Assert.Equal(Side.Right, Player.current.SteerSide);
             EngineHost.Acceleration = new Vector3(0.1f, 0, 0);
