@@ -11,7 +11,7 @@ namespace Cradle
 {
     /// <summary>
     /// A compiled Twine story. The generated subclass registers its passages in Awake (after Init()); the story starts
-    /// only when its owner calls Begin() (startup-tagged passages, then StartPassage) or GoTo(passage).
+    /// only when its owner calls Begin() (startup-tagged passages, then StartPassage).
     /// Entering a passage: Exit cues of the old one, OnPassageEnter, Enter cues, the body (output), Done cues; then the
     /// story is Idle until a link is followed. Pause() stops that sequence at the next step, Resume() carries on at once.
     /// Cues are [StoryCue] methods of the MonoBehaviours on this GameObject and on the AdditionalCues objects.
@@ -64,7 +64,7 @@ namespace Cradle
         }
 
         /// <summary>Goes to a passage (replacing whatever step sequence was pending).</summary>
-        public void GoTo(string passageName)
+        void GoTo(string passageName)
         {
             phase = StoryState.Playing;
             flow = GoToFlow(passageName);

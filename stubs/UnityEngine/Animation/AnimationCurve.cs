@@ -36,12 +36,6 @@ namespace UnityEngine
 
         public Keyframe[] keys => (Keyframe[])_keys.Clone();
 
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, slope, slope), new Keyframe(timeEnd, valueEnd, slope, slope));
-        }
-
         public float Evaluate(float time)
         {
             if (_keys.Length == 0) return 0f;

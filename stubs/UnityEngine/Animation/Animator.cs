@@ -72,8 +72,6 @@ namespace UnityEngine
         /// <summary>Sets the trigger (read with GetBool); if a state has its name, the next update plays that state
         /// and uses the trigger up.</summary>
         public void SetTrigger(string name) => Set(StringToHash(name), true, trigger: true);
-        public void ResetTrigger(string name) => Set(StringToHash(name), false, trigger: true);
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             _current == null ? default : new AnimatorStateInfo(_current.name, _current.length, _normalizedTime);
 

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public sealed class AudioSource : Behaviour
     {
-        enum State { Stopped, Scheduled, Playing, Paused }
+        enum State { Stopped, Scheduled, Playing }
 
         const float Epsilon = 1e-5f; // float steps that add up to a length count as reaching it
 
@@ -53,16 +53,6 @@ namespace UnityEngine
             _state = State.Stopped;
             time = 0f;
             _oneShots.Clear();
-        }
-
-        public void Pause()
-        {
-            if (_state == State.Playing || _state == State.Scheduled) _state = State.Paused;
-        }
-
-        public void UnPause()
-        {
-            if (_state == State.Paused) _state = _delay > 0f ? State.Scheduled : State.Playing;
         }
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);

@@ -32,7 +32,6 @@ namespace UnityEngine
             if (routine != null && routine.owner == this) routine.Stop();
         }
 
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this, null);
     }
 
     // Message methods (Awake, Start, Update, OnDestroy) by name, private or public, the most derived declaration.

@@ -18,7 +18,6 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         /// <summary>False makes the Selectables below it not interactable.</summary>
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     /// <summary>Created by the builder: <c>new Sprite { name = "life-full" }</c>.</summary>

@@ -12,8 +12,6 @@ namespace UnityEngine.Events
         List<UnityAction> _calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => _calls.Add(call);
-        public void RemoveListener(UnityAction call) => _calls.Remove(call);
-        public void RemoveAllListeners() => _calls.Clear();
 
         /// <summary>Calls the listeners in the order they were added (those present when Invoke began).</summary>
         public void Invoke()
