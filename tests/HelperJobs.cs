@@ -36,7 +36,7 @@ namespace BlindDrive.Tests
             Assert.False(Menu.MouseAutoHide);
             Link("newgame");
             To("ingame", 3);
-            Assert.True(Menu.MouseAutoHide);   // `nomouse` passage
+            Assert.True(Menu.MouseAutoHide && !Cursor.visible);   // `nomouse` passage
         }
 
         [Fact]

@@ -232,6 +232,7 @@ namespace OblaNia.BlindDrive
 
         public void MouseHide ()
         {
+            Cursor.visible = false;
         }
 
         public bool MouseAutoHide { get; set; }

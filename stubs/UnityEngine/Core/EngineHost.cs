@@ -150,6 +150,7 @@ namespace UnityEngine
             pendingLoad = null;
             Acceleration = default;
             QuitRequested = false;
+            Cursor.visible = true;
             PlayerPrefs.DeleteAll();
             Time.Reset();
             Output = null;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's device input (UnityEngine.Input, KeyCode): key states and acceleration set by the host (EngineHost.SetKey, EngineHost.Acceleration).
+// Stand-in for the Unity engine's device input (UnityEngine.Input, KeyCode, Cursor): key states and acceleration set by the host (EngineHost.SetKey, EngineHost.Acceleration).
 namespace UnityEngine
 {
     public enum KeyCode
@@ -20,5 +20,10 @@ namespace UnityEngine
     {
         public static bool GetKey(KeyCode key) => EngineHost.KeyDown(key);
         public static Vector3 acceleration => EngineHost.Acceleration;
+    }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
     }
 }
