@@ -232,7 +232,7 @@ namespace UnityEngine
         static bool OwnerRunning(Coroutine co) =>
             !co.owner.destroyed && co.owner.go != null && co.owner.go.IsLive && co.owner.go.activeInHierarchy;
 
-        internal static void StopCoroutinesOfInactive(GameObject go)
+        internal static void StopCoroutinesOfInactive()
         {
             foreach (var co in coroutines)
                 if (!co.finished && !OwnerRunning(co)) co.Stop();
@@ -255,7 +255,7 @@ namespace UnityEngine
         internal static void StopCoroutines(MonoBehaviour owner, string methodName)
         {
             foreach (var co in coroutines)
-                if (co.owner == owner && (methodName == null || co.methodName == methodName)) co.Stop();
+                if (co.owner == owner && co.methodName == methodName) co.Stop();
         }
 
         internal static void QueueDestroy(Object obj) => destroyQueue.Add(obj);
@@ -302,7 +302,7 @@ namespace UnityEngine
                     o.destroyed = true;
                     break;
             }
-            StopCoroutinesOfInactive(null);
+            StopCoroutinesOfInactive();
             coroutines.RemoveAll(co => co.finished);
         }
 

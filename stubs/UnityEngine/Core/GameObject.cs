@@ -56,7 +56,7 @@ namespace UnityEngine
             if (activeSelfRaw == value) return;
             activeSelfRaw = value;
             if (value) EngineHost.AwakeTree(this);
-            else EngineHost.StopCoroutinesOfInactive(this);
+            else EngineHost.StopCoroutinesOfInactive();
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

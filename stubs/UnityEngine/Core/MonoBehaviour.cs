@@ -26,12 +26,6 @@ namespace UnityEngine
 
         /// <summary>Stops the coroutines started by name with <see cref="StartCoroutine(string)"/>.</summary>
         public void StopCoroutine(string methodName) => EngineHost.StopCoroutines(this, methodName);
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this) routine.Stop();
-        }
-
     }
 
     // Message methods (Awake, Start, Update, OnDestroy) by name, private or public, the most derived declaration.

@@ -44,7 +44,7 @@ namespace UnityEngine
             rotation = rot;
             if (parent != null) EngineHost.MoveToScene(gameObject, parent.gameObject.scene);
             if (gameObject.IsLive) EngineHost.AwakeTree(gameObject);
-            EngineHost.StopCoroutinesOfInactive(gameObject);
+            EngineHost.StopCoroutinesOfInactive();
         }
 
         internal void SetParentRaw(Transform parent)
