@@ -21,6 +21,9 @@ namespace OblaNia.BlindDrive.Example
         public static int Main(string[] args)
         {
             DetectHeadset.Detected = args.Contains("--headphones");
+            // The engine keeps PlayerPrefs per user.
+            EngineHost.UsePrefsFile(System.IO.Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BlindDrive", "prefs"));
 
             var view = new ConsoleView();
             Scenes.Register();

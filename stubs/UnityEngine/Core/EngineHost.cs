@@ -22,7 +22,7 @@
 //   running component, coroutines, deferred destroys, scene loads. An exception in a message or coroutine is logged
 //   (Debug.LogException) as the engine does, and the frame goes on.
 // - Reset(): destroys every object (OnDestroy is called), raises Resetting, and forgets scenes, builders, resources,
-//   keys, acceleration, PlayerPrefs, time and the Output/SoundStarted subscribers. Random keeps its state.
+//   keys, acceleration, PlayerPrefs and their file, time and the Output/SoundStarted subscribers. Random keeps its state.
 //   The engine is one static world: tests that use it must not run in parallel.
 using System;
 using System.Collections;
@@ -70,6 +70,9 @@ namespace UnityEngine
             go.scene = building;
             return go;
         }
+
+        /// <summary>PlayerPrefs are read from this file and Save writes them to it.</summary>
+        public static void UsePrefsFile(string path) => PlayerPrefs.Use(path);
 
         public static void RegisterResource(string path, Object asset) => resources[path] = asset;
 
@@ -151,7 +154,7 @@ namespace UnityEngine
             Acceleration = default;
             QuitRequested = false;
             Cursor.visible = true;
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Use(null);
             Time.Reset();
             Output = null;
             SoundStarted = null;
