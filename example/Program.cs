@@ -23,7 +23,8 @@ namespace OblaNia.BlindDrive.Example
             DetectHeadset.Detected = args.Contains("--headphones");
             // The engine keeps PlayerPrefs per user.
             EngineHost.UsePrefsFile(System.IO.Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BlindDrive", "prefs"));
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
+                "BlindDrive", "prefs"));
 
             var view = new ConsoleView();
             Scenes.Register();
