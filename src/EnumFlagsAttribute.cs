@@ -24,7 +24,7 @@ public static class EnumExtensions {
 	/// </summary>
 	public static bool HasFlag(this Enum val, Enum test)
 	{
-	    return ((Convert.ToInt32(val) & Convert.ToInt32(test)) > 0);
+	    return ((Convert.ToInt32(val) & Convert.ToInt32(test)) != 0);
 	}
 
 	/// <summary>
@@ -50,11 +50,11 @@ public static class EnumExtensions {
 	/// </summary>
 	private static IEnumerable<Enum> GetFlags(Enum value, Enum[] values)
 	{
-	    var bits = Convert.ToUInt64(value);
+	    var bits = ToBits(value);
 	    var results = new List<Enum>();
 	    for (var i = values.Length - 1; i >= 0; i--)
 	    {
-	        var mask = Convert.ToUInt64(values[i]);
+	        var mask = ToBits(values[i]);
 	        if (i == 0 && mask == 0L)
 	            break;
 	        if ((bits & mask) == mask)
@@ -67,13 +67,25 @@ public static class EnumExtensions {
 	    if (bits != 0L)
 	        return Enumerable.Empty<Enum>();
 
-	    if (Convert.ToUInt64(value) != 0L)
+	    if (ToBits(value) != 0L)
 	        return results.Reverse<Enum>();
 
-	    if (bits == Convert.ToUInt64(value) && values.Length > 0 && Convert.ToUInt64(values[0]) == 0L)
+	    if (bits == ToBits(value) && values.Length > 0 && ToBits(values[0]) == 0L)
 	        return values.Take(1);
 
 	    return Enumerable.Empty<Enum>();
+	}
+
+	/// <summary>
+	/// The value's bits in the width of its enum; a negative signed value keeps its two's complement
+	/// bits instead of failing the unsigned conversion.
+	/// </summary>
+	private static ulong ToBits(Enum value)
+	{
+	    if (Type.GetTypeCode(value.GetType()) == TypeCode.UInt64)
+	        return Convert.ToUInt64(value);
+	    var width = System.Runtime.InteropServices.Marshal.SizeOf(Enum.GetUnderlyingType(value.GetType())) * 8;
+	    return unchecked((ulong)Convert.ToInt64(value)) & (ulong.MaxValue >> (64 - width));
 	}
 
 	/// <summary>
@@ -85,11 +97,11 @@ public static class EnumExtensions {
 	    ulong flag = 0x1;
 	    foreach (var value in Enum.GetValues(enumType).Cast<Enum>())
 	    {
-	        var bits = Convert.ToUInt64(value);
+	        var bits = ToBits(value);
 	        if (bits == 0L)
                 continue;
  
-	        while (flag < bits)
+	        while (flag != 0 && flag < bits)
 	        {
 	            flag <<= 1;
 	        }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using OblaNia.BlindDrive;
 using UnityEngine;
@@ -43,6 +44,12 @@ namespace BlindDrive.Tests
         public void J11_Steering_SoundsRoadPositionShoulder_AndTiltThresholds()
         {
             InGame("coast");
+            var steering = EngineHost.FindAll<SteeringUI>().Single().gameObject;   // a copy of its panel rests at x 50
+            steering.SetActive(false);
+            var panel = (RectTransform)Object.Instantiate(steering).transform;
+            steering.SetActive(true);
+            panel.anchoredPosition = new Vector2(50f, 0f);
+            panel.gameObject.SetActive(true);
             EngineHost.SetKey(KeyCode.LeftArrow, true);
             Run(0.1f);
             Assert.Equal(Side.Left, Player.current.SteerSide);
@@ -51,7 +58,9 @@ namespace BlindDrive.Tests
             Assert.True(Player.current.RoadPosition < -0.5f);
             Assert.True(Heard("shoulder-rumble-L"));
             EngineHost.SetKey(KeyCode.LeftArrow, false);
-            Run(1.5f);
+            Run(0.1f);
+            Assert.InRange(panel.anchoredPosition.x, 15f, 25f);   // 30 to the left, still there as the return begins
+            Run(1.4f);
             Assert.Equal(Side.Center, Player.current.SteerSide);
             Assert.True(Heard("wheel-return") && Mathf.Abs(Player.current.RoadPosition) < 0.2f);
 
@@ -109,6 +118,18 @@ namespace BlindDrive.Tests
             Assert.Equal("default", game.Mixer.snapshot.name);
             game.ZoneContinue(zone);
             Assert.Equal(snapshot, game.Mixer.snapshot.name);
+
+            // After a crash, exited and entered again at once: the zone sounds as it did, at its own volume.
+            List<AudioSource> Playing() => game.CurrentZone.GetComponentsInChildren<AudioSource>().Where(a => a.isPlaying).ToList();
+            Run(1.5f);
+            var steady = Playing();
+            Assert.All(steady, a => Assert.True(a.volume > 0f, a.clip.name));
+            game.CurrentZone.Crash();
+            Run(1.5f);
+            game.ZoneExit();
+            game.ZoneEnter(zone);
+            Run(5f);
+            Assert.Equal(steady.Count, Playing().Count(a => a.volume > 0f));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using OblaNia.BlindDrive;
+using OblaNia.BlindDrive.Example;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -63,10 +64,13 @@ namespace BlindDrive.Tests
             Assert.Equal(1f, engine.pitch, 2);
 
             var loader = new AudioClipStereoRef { L = "sounds/cars/truck-pass-2-L.wav", R = "sounds/cars/truck-pass-2-R.wav" }.Load();
+            EngineHost.RegisterResource("horn", Scenes.Clip("horn", 1f));   // at the resources root
+            var root = new AudioClipStereoRef { L = "horn.wav", R = "horn.wav" }.Load();
             Assert.False(loader.IsReady);
             Run(0.1f);
             Assert.True(loader.IsReady);
             Assert.Equal("truck-pass-2-R", loader.CreateClip().R.name);
+            Assert.Equal("horn", root.CreateClip().L.name);
         }
 
         [Fact]

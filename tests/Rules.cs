@@ -263,7 +263,7 @@ namespace BlindDrive.Tests
             Assert.Equal(shown, EngineHost.FindAll<HudUI>().Single().DistanceValue.text);
         }
 
-        [Flags] public enum Mix { None = 0, A = 1, B = 2, AB = 3, C = 4 }
+        [Flags] public enum Mix { None = 0, A = 1, B = 2, AB = 3, C = 4, All = -1 }
 
         [Theory]
         [InlineData(Mix.AB | Mix.C, false, "AB,C")]
@@ -272,6 +272,7 @@ namespace BlindDrive.Tests
         [InlineData(Mix.None, false, "None")]
         [InlineData(Mix.None, true, "")]
         [InlineData((Mix)9, false, "")]   // a bit with no member
+        [InlineData(Mix.All, false, "All")]
         public void EnumExtensions_SplitsFlags(Mix value, bool individual, string flags)
         {
             var split = individual ? value.GetIndividualFlags() : value.GetFlags();

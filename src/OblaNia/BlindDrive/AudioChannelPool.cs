@@ -517,6 +517,7 @@ namespace OblaNia.BlindDrive {
             channel.Stop();
             channel.playOnAwake = false;
             channel.volume = 1f;
+            channel.pitch = 1f;
             channel.outputAudioMixerGroup = mixerGroup;
             channel.clip = clip;
             channel.time = 0f;
@@ -554,6 +555,7 @@ namespace OblaNia.BlindDrive {
             channel.L.playOnAwake = false;
             channel.R.playOnAwake = false;
             channel.volume = 1f;
+            channel.pitch = 1f;
             channel.L.outputAudioMixerGroup = mixerGroup;
             channel.R.outputAudioMixerGroup = mixerGroup;
             channel.clip = clip;

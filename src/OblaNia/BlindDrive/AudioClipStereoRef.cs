@@ -16,12 +16,12 @@ namespace OblaNia.BlindDrive {
 
         /// <summary>
         /// Resources.LoadAsync expects paths without an extension, so any extension is dropped. For
-        /// example, "sfx/engine.wav" becomes "sfx/engine".
+        /// example, "sfx/engine.wav" becomes "sfx/engine" and "engine.wav" becomes "engine".
         /// </summary>
         private static string FormatPath( string path ) {
             if( !Path.HasExtension( path ) )
                 return path;
-            return Path.GetDirectoryName( path ) + "/" + Path.GetFileNameWithoutExtension( path );
+            return Path.ChangeExtension( path, null );
         }
     }
 

@@ -135,7 +135,7 @@ namespace OblaNia.BlindDrive
                 var color = e.color;
 
                 //1 at this element's location => i falloff => 0
-                float x = Mathf.Abs(i - e.transform.GetSiblingIndex()) / elementsToSide;
+                float x = elementsToSide > 0 ? Mathf.Abs(i - e.transform.GetSiblingIndex()) / elementsToSide : 0f;
                 // A positive Gain can push alpha above 1, which Unity UI clamps when drawing.
                 color.a = Falloff.Evaluate(x) * (1 + Gain);
                 e.color = color;

@@ -33,6 +33,8 @@ namespace OblaNia.BlindDrive
     {
       // Snap to default first so the zone snapshot always blends from a known mix.
       Game.current.DefaultMixerSnapshot.TransitionTo(0f);
+      // Stopped so a pending exit step cannot stop the new loop or reset the sounds after re-entry.
+      if (_exitTimeline != null) { _exitTimeline.Stop(); }
 
       _sfxAmbIn.time = 0f;
       _sfxAmbIn.Play();

@@ -145,7 +145,7 @@ namespace OblaNia.BlindDrive {
         }
 
         void Update() {
-            if (App.current.IsGamePaused) return;
+            if (App.current == null || App.current.IsGamePaused) return;
 
             if (GameState == GameState.Crashed) return;
 

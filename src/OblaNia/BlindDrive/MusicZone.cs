@@ -28,6 +28,11 @@ namespace OblaNia.BlindDrive
 
     public override float Enter()
     {
+      // Stopped so a pending step of an earlier entry or exit cannot fade, stop or reset the new
+      // track.
+      if (_enterTimeline != null) { _enterTimeline.Stop(); }
+      if (_exitTimeline != null) { _exitTimeline.Stop(); }
+
       Game.current.DefaultMixerSnapshot.TransitionTo(0f);
       MixerSnapshot.TransitionTo(MixerSnapshotTransitionIn);
 

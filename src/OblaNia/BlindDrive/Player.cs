@@ -134,6 +134,7 @@ namespace OblaNia.BlindDrive
       sfxDamageLoop.Stop();
       sfxHeart.Stop();
       sfxCrash.Stop();
+      _shoulderChannel.Stop();
     }
 
     void Update()
@@ -442,7 +443,7 @@ namespace OblaNia.BlindDrive
       // Damage transitions are per hit count; counts beyond the array, or an entry of type None,
       // swap the clip directly.
       if (transSet != null && transSet.HasDamage && Game.current.Hits < transSet.Damage.Length && transSet.Damage[Game.current.Hits].TransitionType != AudioTransitionType.None) {
-        poolSteeringWheel.ChannelTransition(transSet.Damage[Game.current.Hits], sfxDamageLoop, true, forceClip: damage);
+        poolDamageTrans.ChannelTransition(transSet.Damage[Game.current.Hits], sfxDamageLoop, true, forceClip: damage);
       }
       else {
         AudioChannelPool.ChangeChannelClip(sfxDamageLoop, damage, 0f);

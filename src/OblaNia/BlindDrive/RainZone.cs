@@ -31,8 +31,8 @@ public class RainZone : Zone {
 		_audioOut = transform.Find("sfxRainOut").GetComponent<AudioSource>();
 		_audioOut.clip = sfxRainOut;
 
-		// Remembered so Enter can restore the volume after an Exit fade has taken it to 0, and so
-		// the outro fades up to the same level.
+		// Remembered so Enter and Continue can restore the volume after an Exit fade has taken it
+		// to 0, and so the outro fades up to the same level.
 		_volumeIn = _audioIn.volume;
 	}
 
@@ -47,6 +47,10 @@ public class RainZone : Zone {
 		// rather than from a previous zone's mix.
 		Game.current.DefaultMixerSnapshot.TransitionTo(0f);
 		MixerSnapshot.TransitionTo(MixerSnapshotTransitionIn);
+		// Stopped so a pending exit fade cannot take the new rain back to 0 after re-entry.
+		if (_exitTimeline != null) {
+			_exitTimeline.Stop();
+		}
 
 		_enterTimeline = this.Timeline(TimelineMode.Update)
 			.Do(s => {
@@ -74,6 +78,7 @@ public class RainZone : Zone {
 		// Continue jumps straight to the rain mix, with no fade.
 		MixerSnapshot.TransitionTo(0f);
 
+		_audioIn.volume = _volumeIn;
 		_audioIn.clip = sfxRainLoop;
 		_audioIn.time = 0;
 		_audioIn.loop = true;

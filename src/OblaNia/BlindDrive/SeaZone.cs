@@ -31,12 +31,15 @@ public class SeaZone : Zone {
 	private AudioSource _sfxAmbIn;
 	private AudioSource _sfxAmbOut;
 	private AudioSource _sfxAmbLoop;
+	private float _volumeLoop;
 
 	void Awake() {
 
 		_sfxAmbIn = transform.Find("sfxAmbIn").GetComponent<AudioSource>();
 		_sfxAmbLoop = transform.Find("sfxAmbLoop").GetComponent<AudioSource>();	
 		_sfxAmbOut = transform.Find("sfxAmbOut").GetComponent<AudioSource>();
+		// Authored loop volume, restored on every entry after a crash fade.
+		_volumeLoop = _sfxAmbLoop.volume;
 	}
 
 	#region implemented abstract members of Zone
@@ -47,10 +50,15 @@ public class SeaZone : Zone {
 	public override float Enter ()
 	{
 		Game.current.DefaultMixerSnapshot.TransitionTo(0f);
+		// Stopped so a pending exit step cannot stop the new loop or reset the sounds after re-entry.
+		if (_exitTimeline != null) {
+			_exitTimeline.Stop();
+		}
 		
 		_sfxAmbIn.time = 0;
 		_sfxAmbIn.Play();
 		
+		_sfxAmbLoop.volume = _volumeLoop;
 		// The loop is scheduled AmbientLoopDelay seconds ahead, so with 11.5 it joins as the intro
 		// plays on.
 		_sfxAmbLoop.PlayDelayed(AmbientLoopDelay);
@@ -77,6 +85,7 @@ public class SeaZone : Zone {
 
 	public override float Continue()
 	{
+		_sfxAmbLoop.volume = _volumeLoop;
 		_sfxAmbLoop.Play();
 		// No transition sounds on Continue; the player gets the sea set straight away.
 		Player.current.SwitchSoundset(PlayerSounds, false, false);
@@ -122,7 +131,7 @@ public class SeaZone : Zone {
 		_sfxAmbOut.Stop();
 
 		// With AmbientLoopFadeOut at 0 or below the loop stops at once; otherwise it fades but
-		// keeps playing at volume 0.
+		// keeps playing at volume 0 until the next Enter or Continue restores it.
 		if (AmbientLoopFadeOut > 0) {
 			var loopvol = _sfxAmbLoop.volume;
 			this.Timeline(TimelineMode.Update)

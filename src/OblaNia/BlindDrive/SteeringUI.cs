@@ -43,11 +43,11 @@ namespace OblaNia.BlindDrive {
             var sideMax = (side == Side.Left ? -1 : side == Side.Right ? 1 : 0) * SteerOffsetMax;
             var curve = side == Side.Center ? SteerCenterCurve : SteerSideCurve;
 
-            // SteerTime equals Time.time only on the frame steering changed, so the displayed x,
-            // jitter included, becomes the start of the return to center.
+            // SteerTime equals Time.time only on the frame steering changed, so the displayed x
+            // offset from the center, jitter included, becomes the start of the return to center.
             if (time == Time.time) {
                 //changed direction
-                _startOffset = _rect.anchoredPosition.x;
+                _startOffset = _rect.anchoredPosition.x - _center.x;
             }
 
             // Stays 0 during the delay, then reaches 1 over the duration; e.g. delay 0.1, duration

@@ -26,11 +26,13 @@ public class TownZone : Zone {
 
 	
 	private AudioSource _sfxAmbient;	
-	
+	private float _volumeIn;
 
 	void Awake() {
 		
 		_sfxAmbient = transform.Find("sfxAmbient").GetComponent<AudioSource>();
+		// Authored volume, restored on every entry after an exit fade.
+		_volumeIn = _sfxAmbient.volume;
 	}
 	
 	#region implemented abstract members of Zone
@@ -41,7 +43,12 @@ public class TownZone : Zone {
 	public override float Enter ()
 	{
 		Game.current.DefaultMixerSnapshot.TransitionTo(0f);
+		// Stopped so the pending end of an exit cannot stop the new ambience after re-entry.
+		if (_exitTimeline != null) {
+			_exitTimeline.Stop();
+		}
 		
+		_sfxAmbient.volume = _volumeIn;
 		_sfxAmbient.time = 0;
 		_sfxAmbient.Play();
 
@@ -66,6 +73,7 @@ public class TownZone : Zone {
 
 	public override float Continue ()
 	{
+		_sfxAmbient.volume = _volumeIn;
 		_sfxAmbient.time = 0;
 		_sfxAmbient.Play();
 		
