@@ -7,7 +7,7 @@ using static BlindDrive.Tests.Play;
 
 namespace BlindDrive.Tests
 {
-    /// <summary>The rules and branches the jobs rest on.</summary>
+    /// <summary>The rules and branches the menus and the game rest on.</summary>
     public class Rules
     {
         static Game G => Game.current;

@@ -9,8 +9,8 @@ using static BlindDrive.Tests.Play;
 
 namespace BlindDrive.Tests
 {
-    /// <summary>Jobs 1-9: the menus, through the app scene's story and screens.</summary>
-    public class MenuJobs
+    /// <summary>The menus, through the app scene's story and screens.</summary>
+    public class MenuTests
     {
         static MenuMain Main => Menu.MainMenu;
         static string Line(int n) => Main.Soundcheck_Rect.Find("text/line" + n).GetComponent<TextMeshProUGUI>().text;
@@ -18,7 +18,7 @@ namespace BlindDrive.Tests
         [Theory]
         [InlineData(false, "soundcheck-intro")]
         [InlineData(true, "title")]
-        public void J01_Start_FirstRunGoesToSoundCheck_LaterRunToTitle(bool done, string first)
+        public void Start_FirstRunGoesToSoundCheck_LaterRunToTitle(bool done, string first)
         {
             Start(done ? new[] { "done-soundcheck" } : new string[0]);
             To(first, 1);
@@ -28,7 +28,7 @@ namespace BlindDrive.Tests
         [Theory]
         [InlineData(KeyCode.LeftArrow, "soundcheck-correct", "soundcheck-yes", "title")]
         [InlineData(KeyCode.RightArrow, "soundcheck-wrong", "soundcheck-no", "soundcheck-test")]
-        public void J02_SoundCheck_AnswerPlaysReactionAndAutoContinues(KeyCode key, string sound, string result, string next)
+        public void SoundCheck_AnswerPlaysReactionAndAutoContinues(KeyCode key, string sound, string result, string next)
         {
             Start("headphones");
             Run(0.2f);
@@ -47,7 +47,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J03_Title_SwitchesToIdle_ShowsTextLate_ContinuesAfterThreeSeconds_CancelQuits()
+        public void Title_SwitchesToIdle_ShowsTextLate_ContinuesAfterThreeSeconds_CancelQuits()
         {
             Start("done-soundcheck");
             To("title");
@@ -65,7 +65,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J04_MainMenu_ShowsBestScores_ResumeOnlyWithSavepoint_QuitFadesOut()
+        public void MainMenu_ShowsBestScores_ResumeOnlyWithSavepoint_QuitFadesOut()
         {
             Start("done-soundcheck");
             PlayerPrefs.SetInt("best-points", 12);
@@ -89,7 +89,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J05_ControllerScreen_ChoiceSetsControllerAndStartsGame()
+        public void ControllerScreen_ChoiceSetsControllerAndStartsGame()
         {
             Start("done-soundcheck");
             Press(KeyCode.Return);
@@ -109,7 +109,7 @@ namespace BlindDrive.Tests
 
         // Caught the links gathered while the chapter screen was still inactive (IndexOutOfRange, fixed in de33521).
         [Fact]
-        public void J06_ChapterSelect_LockedUntilVisited_CheatUnlocks_ChoiceStartsThere()
+        public void ChapterSelect_LockedUntilVisited_CheatUnlocks_ChoiceStartsThere()
         {
             MainMenu();
             Link("chapters");
@@ -127,7 +127,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J07_Options_ControlsCycle_VibrateToggles_FestivalTaps_BackToMainMenu()
+        public void Options_ControlsCycle_VibrateToggles_FestivalTaps_BackToMainMenu()
         {
             MainMenu();
             Link("options");
@@ -151,7 +151,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J08_Credits_SlidesAdvanceByTimeAndSubmit_ThenBackToOptions()
+        public void Credits_SlidesAdvanceByTimeAndSubmit_ThenBackToOptions()
         {
             MainMenu();
             Link("options");
@@ -169,7 +169,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J09_StartGame_WaitsThenLoadsGameAndUnloadsMenu_PauseButtonFadesIn()
+        public void StartGame_WaitsThenLoadsGameAndUnloadsMenu_PauseButtonFadesIn()
         {
             MainMenu();
             Link("newgame");

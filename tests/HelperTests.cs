@@ -8,11 +8,11 @@ using static BlindDrive.Tests.Play;
 
 namespace BlindDrive.Tests
 {
-    /// <summary>Jobs 21-23: UI, audio and enum helpers, as the running game uses them.</summary>
-    public class HelperJobs
+    /// <summary>UI, audio and enum helpers, as the running game uses them.</summary>
+    public class HelperTests
     {
         [Fact]
-        public void J21_UiHelpers_NavigateSound_HighlightFix_PlatformSpecific_NoMouse()
+        public void UiHelpers_NavigateSound_HighlightFix_PlatformSpecific_NoMouse()
         {
             MainMenu();
             var newGame = Menu.MainMenu.MainMenu_ButtonNewGame;
@@ -41,7 +41,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J22_AudioHelpers_CarPannedToItsSide_CurveTransitions_StereoRefWithExtension()
+        public void AudioHelpers_CarPannedToItsSide_CurveTransitions_StereoRefWithExtension()
         {
             InGame("coast");
             Run(4f);
@@ -74,7 +74,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J23_EnumHelpers_InAndHasFlag()
+        public void EnumHelpers_InAndHasFlag()
         {
             Assert.True(ControllerType.Tilt.In(ControllerType.Keyboard, ControllerType.Tilt));
             Assert.False(ControllerType.Dummy.In(ControllerType.Keyboard, ControllerType.Tilt));

@@ -10,13 +10,13 @@ using static BlindDrive.Tests.Play;
 
 namespace BlindDrive.Tests
 {
-    /// <summary>Jobs 10-20: the game scene, loaded from the menu as a chapter button does.</summary>
-    public class GameJobs
+    /// <summary>The game scene, loaded from the menu as a chapter button does.</summary>
+    public class GameTests
     {
         static AudioSource Source(string path) => GameObject.Find(path).GetComponent<AudioSource>();
 
         [Fact]
-        public void J10_Cars_DodgedScores_NotDodgedHits_AndCarsKeepComing()
+        public void Cars_DodgedScores_NotDodgedHits_AndCarsKeepComing()
         {
             InGame("coast");
             CarOn(Side.Left);
@@ -41,7 +41,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J11_Steering_SoundsRoadPositionShoulder_AndTiltThresholds()
+        public void Steering_SoundsRoadPositionShoulder_AndTiltThresholds()
         {
             InGame("coast");
             var steering = EngineHost.FindAll<SteeringUI>().Single().gameObject;   // a copy of its panel rests at x 50
@@ -77,7 +77,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J12_StoryEvents_SoundSetDialogSkipAndWait()
+        public void StoryEvents_SoundSetDialogSkipAndWait()
         {
             InGame("start");
             Run(0.2f);
@@ -101,7 +101,7 @@ namespace BlindDrive.Tests
         [InlineData("town", "town-ambience", "town", null)]
         [InlineData("tunnel", "tunnel-in", "tunnel", "tunnel-out")]
         [InlineData("window", "window-up", "window open", "window-down")]
-        public void J13_Zones_EnterContinueExit(string zone, string enterSound, string snapshot, string exitSound)
+        public void Zones_EnterContinueExit(string zone, string enterSound, string snapshot, string exitSound)
         {
             InGame("start");   // its first zone comes 16 s in
             var game = Game.current;
@@ -133,7 +133,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J14_Checkpoint_AnimatesDashboard_Savepoint_EnablesResume_VisitsRecorded()
+        public void Checkpoint_AnimatesDashboard_Savepoint_EnablesResume_VisitsRecorded()
         {
             InGame("town");
             var dashboard = App.current.layoutDashboard.GetComponent<Animator>();
@@ -149,7 +149,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J15_TutorialOverlay_ShownOppositeTheCar_FadesWhenDone()
+        public void TutorialOverlay_ShownOppositeTheCar_FadesWhenDone()
         {
             InGame("start");
             CarOn(Side.Right);
@@ -168,7 +168,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J16_Pause_StopsGameTimeAndSounds_Resume_ExitKeepsBestScores()
+        public void Pause_StopsGameTimeAndSounds_Resume_ExitKeepsBestScores()
         {
             InGame("coast");
             Run(4f);   // past the engine's start transition
@@ -195,7 +195,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J17_ThreeHitsCrash_CrashScreenAfterDelay_RetryAtCheckpoint()
+        public void ThreeHitsCrash_CrashScreenAfterDelay_RetryAtCheckpoint()
         {
             InGame("town");
             Run(3f);
@@ -224,7 +224,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J18_Ending_PassageWithoutLink_EndgameCreditsWithoutBackThenTitle()
+        public void Ending_PassageWithoutLink_EndgameCreditsWithoutBackThenTitle()
         {
             InGame("ending");
             To("endgame", 8);
@@ -240,7 +240,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J19_Hud_PointsDistanceLives_Dashboard_EffectsResetAtEnd()
+        public void Hud_PointsDistanceLives_Dashboard_EffectsResetAtEnd()
         {
             InGame("coast");
             var hud = EngineHost.FindAll<HudUI>().Single();
@@ -273,7 +273,7 @@ namespace BlindDrive.Tests
         }
 
         [Fact]
-        public void J20_GameCalls_WavesCutsceneNextPrefabGenerate()
+        public void GameCalls_WavesCutsceneNextPrefabGenerate()
         {
             InGame("start");
             var game = Game.current;
