@@ -27,7 +27,7 @@ namespace OblaNia.BlindDrive
     {
       base.OnStateExit(animator, stateInfo, layerIndex);
       // When WaveSkipSwitch is set, leaving the state does not end the wave.
-      if (!animator.GetBool("WaveSkipSwitch")) {
+      if (!animator.GetBool(Game.WaveSkipSwitch)) {
         Game.current.WaveHasEnded(true);
       }
     }
