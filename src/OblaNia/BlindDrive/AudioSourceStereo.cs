@@ -54,12 +54,12 @@ namespace OblaNia.BlindDrive {
         /// Blends between two pan positions. A ratio of 0 gives side a and 1 gives side b.
         /// </summary>
         public void Pan( Side a, Side b, float ratio ) {
-            float shipLeft, shipRight;
-            GetPan( a, isLeftHanded, out shipLeft, out shipRight );
+            float startLeft, startRight;
+            GetPan( a, isLeftHanded, out startLeft, out startRight );
             float goalLeft, goalRight;
             GetPan( b, isLeftHanded, out goalLeft, out goalRight );
-            float left = Mathf.Lerp( shipLeft, goalLeft, ratio );
-            float right = Mathf.Lerp( shipRight, goalRight, ratio );
+            float left = Mathf.Lerp( startLeft, goalLeft, ratio );
+            float right = Mathf.Lerp( startRight, goalRight, ratio );
             L.panStereo = left;
             R.panStereo = right;
         }

@@ -76,7 +76,7 @@ namespace OblaNia.BlindDrive {
         public const string WaveSkipSwitch = "WaveSkipSwitch";
         private Animator _wavesController;
         private GameState _gameState;
-        private int _pointsLifeMilstone;
+        private int _pointsLifeMilestone;
         private Car _nextCarPrefab;
 
         public GameState GameState {
@@ -139,7 +139,7 @@ namespace OblaNia.BlindDrive {
             Hits = 0;
             GameOverCrash = true;
             GameOverTextTemplate = TextTemplateCrash;
-            _pointsLifeMilstone = PointsPerLife;
+            _pointsLifeMilestone = PointsPerLife;
             _wavesController.enabled = true;
             StartCoroutine("CarSequence");
         }
@@ -213,14 +213,14 @@ namespace OblaNia.BlindDrive {
                 Points += points;
                 // At most one life comes back per call, even if a large award crosses several
                 // milestones.
-                if (current.Hits > 0 && Points >= _pointsLifeMilstone) {
+                if (current.Hits > 0 && Points >= _pointsLifeMilestone) {
                     LifeSfxChannel.PlayOneShot(LifeSfxChannel.clip);
                     current.Hits--;
                 }
                 // The milestone is always the next multiple of PointsPerLife above Points, e.g.
                 // PointsPerLife 20 and Points 47 gives 60; it advances even when no life is
                 // returned, so a milestone passed at zero hits is not kept for later.
-                _pointsLifeMilstone = (Mathf.FloorToInt((float)Points / PointsPerLife) + 1) * PointsPerLife;
+                _pointsLifeMilestone = (Mathf.FloorToInt((float)Points / PointsPerLife) + 1) * PointsPerLife;
             }
         }
 

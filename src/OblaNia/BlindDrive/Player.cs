@@ -182,7 +182,7 @@ namespace OblaNia.BlindDrive
         return;
       }
 
-      var ss = SteerSide;
+      var oldSide = SteerSide;
       Side newSide;
       // Pause blocks new steering, but WasSteeringReleased treats Pause as a release so a held
       // side is let go.
@@ -206,7 +206,7 @@ namespace OblaNia.BlindDrive
 
         ShoulderStart();
 
-        if (OnSteer != null) { OnSteer(newSide, ss); }
+        if (OnSteer != null) { OnSteer(newSide, oldSide); }
       }
       else if (WasSteeringReleased())
       {
@@ -225,7 +225,7 @@ namespace OblaNia.BlindDrive
 
         ShoulderStop();
 
-        if (OnSteer != null) { OnSteer(Side.Center, ss); }
+        if (OnSteer != null) { OnSteer(Side.Center, oldSide); }
       }
 
       var behavior = ActiveSteerBehavior;
@@ -292,20 +292,20 @@ namespace OblaNia.BlindDrive
         }
       }
 
-      float threasholdIn, threasholdOut, threasholdMax;
+      float thresholdIn, thresholdOut, thresholdMax;
       if (threshold == null) {
-        threasholdIn = DefaultSteerThresholdIn;
-        threasholdOut = DefaultSteerThresholdOut;
-        threasholdMax = 1f;
+        thresholdIn = DefaultSteerThresholdIn;
+        thresholdOut = DefaultSteerThresholdOut;
+        thresholdMax = 1f;
       }
       else {
-        threasholdIn = threshold.In;
-        threasholdOut = threshold.Out;
-        threasholdMax = threshold.Max;
+        thresholdIn = threshold.In;
+        thresholdOut = threshold.Out;
+        thresholdMax = threshold.Max;
       }
 
-      controls.SteerLeft.StateThreshold = Mathf.Clamp01((SteerSide == Side.Left ? threasholdOut : threasholdIn) / threasholdMax);
-      controls.SteerRight.StateThreshold = Mathf.Clamp01((SteerSide == Side.Right ? threasholdOut : threasholdIn) / threasholdMax);
+      controls.SteerLeft.StateThreshold = Mathf.Clamp01((SteerSide == Side.Left ? thresholdOut : thresholdIn) / thresholdMax);
+      controls.SteerRight.StateThreshold = Mathf.Clamp01((SteerSide == Side.Right ? thresholdOut : thresholdIn) / thresholdMax);
     }
 
     public Side SteerSide
