@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace OblaNia.BlindDrive
 {
     /// <summary>
-    /// Add to any button to play MenuManager.SfxNavigate when it is selected during keyboard/gamepad navigation,
+    /// Add to any button to play MenuShared.SfxNavigate when it is selected during keyboard/gamepad navigation,
     /// but not when it is selected during mouse navigation.
     /// </summary>
     [RequireComponent(typeof(Button))]

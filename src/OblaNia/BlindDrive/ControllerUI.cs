@@ -51,9 +51,6 @@ namespace OblaNia.BlindDrive
 
         private float _defaultChangeLaneTime;
 
-        /// <summary>
-        /// Declared but not used in the shown code.
-        /// </summary>
         private const float roundingError = 0.001f;
 
         /// <summary>
